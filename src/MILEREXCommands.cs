@@ -172,7 +172,7 @@ namespace StringLineEditor {
           Autodesk.AutoCAD.Geometry.Point3d intPt;
           // Only one mode is returned per line, so at most one end of each line is moved.
           Surface.IntersectionMode mode = surface.IntersectsLine(line.StartPoint, line.EndPoint, out intPt, 100.0);
-          if (mode != Surface.IntersectionMode.DoesNotIntersect) {
+          if (mode != Surface.IntersectionMode.NoIntersect) {
             // The line was opened for read; only lines that actually change are upgraded for
             // write.
             line.UpgradeOpen();

@@ -8,7 +8,6 @@ using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.Runtime;
-using Novapoint.Result;
 using AcadApp = Autodesk.AutoCAD.ApplicationServices.Application;
 using Acad = Autodesk.AutoCAD.Runtime;
 

@@ -11,7 +11,6 @@ using Autodesk.AutoCAD.Colors;
 using Autodesk.AutoCAD.Runtime;
 using Microsoft.Win32;
 using Novapoint.Environment.Wrapper;
-using ZalroLio;
 
 namespace StringLineEditor
 {

@@ -7,7 +7,6 @@ using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Colors;
 using Autodesk.AutoCAD.Runtime;
-using ZalroLio;
 
 namespace StringLineEditor
 {
