@@ -117,7 +117,7 @@ namespace StringLineEditor.Tests {
 
         /// <summary>A cross-section polyline at the station; each vertex carries layer, offset,
         /// station and, when given, the section edge flag.</summary>
-        static Polyline3d CrossSection(Database db, double station, double[] offsets, double[] heights, int edge = -1) {
+        internal static Polyline3d CrossSection(Database db, double station, double[] offsets, double[] heights, int edge = -1) {
             var points = offsets.Select((o, i) => new Point3d(station, o, heights[i])).ToArray();
             var pline = Cad.Add(db, "M10090_P", new Polyline3d(Poly3dType.SimplePoly, new Point3dCollection(points), false));
             using (var tr = db.TransactionManager.StartTransaction()) {
