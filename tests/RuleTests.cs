@@ -1,5 +1,7 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Windows.Forms;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
 using Xunit;
@@ -166,6 +168,32 @@ namespace StringLineEditor.Tests {
 
             var edge = Cad.All<Polyline3d>(db).Single(p => p.Layer == "T00127_" + 3.5.ToString("0.00"));
             Assert.Equal(new[] { 3.5, 3.5, 3.5 }, Cad.Vertices(db, edge).Select(p => p.Y));
+        }
+
+        [Fact]
+        public void StringsCleanupSplitsALineWherePointsLieFlatBetweenItsNeighbours() {
+            var db = new Database();
+            double[] xs = { 0, 10, 20, 30, 40 };
+            Func<double, double[], Polyline3d> line = (y, zs) => Cad.Add(db, "T00127_" + (y / 3).ToString("0.0"),
+                new Polyline3d(Poly3dType.SimplePoly, new Point3dCollection(xs.Select((x, i) => new Point3d(x, y, zs[i])).ToArray()), false));
+            line(0, new[] { 10.0, 10, 10, 10, 10 });
+            var a = line(3, new[] { 12, 9.5, 9.5, 9.5, 12 });
+            line(6, new[] { 9.0, 9, 9, 9, 9 });
+
+            Cad.AnswerDialog<CleanupOptionsForm>(f => {
+                Cad.Find<TextBox>(f, "textBoxAccuracy").Text = "0.004";
+                Cad.Find<CheckBox>(f, "checkBoxDuplicateLines").Checked = false;
+                Cad.Find<CheckBox>(f, "checkBoxLinePoints").Checked = false;
+                Cad.Find<CheckBox>(f, "checkBoxUnnecessaryLines").Checked = false;
+                Cad.Find<CheckBox>(f, "checkBoxUnnecessaryPoints").Checked = true;
+            }, "buttonOk");
+            string output = Cad.Run(db, MILEREXCommands.StringsCleanup, "all");
+
+            Assert.Equal(new[] { 0.0, 10 }, Cad.Vertices(db, a).Select(p => p.X));
+            var split = Cad.All<Polyline3d>(db).Last();
+            Assert.Equal("T00127_1.0", split.Layer);
+            Assert.Equal(new[] { 30.0, 40 }, Cad.Vertices(db, split).Select(p => p.X));
+            Assert.Contains("Poikkitaitteiden siivouksessa poistettu 0 viivaa, lisätty 1 viivaa, poistettu 3 pistettä 1 viivasta.", output);
         }
     }
 }

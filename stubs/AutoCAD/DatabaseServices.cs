@@ -54,12 +54,6 @@ namespace Autodesk.AutoCAD.DatabaseServices {
         public bool IsNull => Object == null;
         public bool IsValid => Object != null;
         public bool IsErased => Object != null && Object.IsErased;
-        public long Handle => Object == null ? 0 : Object.Handle;
-
-        public override bool Equals(object obj) => obj is ObjectId other && other.Object == Object;
-        public override int GetHashCode() => Object == null ? 0 : Object.GetHashCode();
-        public static bool operator ==(ObjectId a, ObjectId b) => a.Equals(b);
-        public static bool operator !=(ObjectId a, ObjectId b) => !a.Equals(b);
     }
 
     public class ObjectIdCollection : List<ObjectId> { }
