@@ -255,10 +255,12 @@ namespace StringLineEditor {
             // A new point count means indexes no longer line up between stations.
             if (previousSectionPoints == null || previousSectionPoints.Count != sectionPoints.Count) {
                 endedSectionStrings = new Dictionary<int, Tuple<string, List<Point3d>>>();
-                // Without connecting, endedSectionStrings stays empty, so the old strings are kept
-                // and new points are appended by index.
+                // Without connecting, all the old strings end here.
                 if (tryConnectAtChangeStations && previousSectionPoints != null) {
                     ExtendStringLines(sectionStrings, sectionPoints, out endedSectionStrings);
+                } else {
+                    endedSectionStrings = new Dictionary<int, Tuple<string, List<Point3d>>>(sectionStrings);
+                    sectionStrings.Clear();
                 }
                 DrawStringlines(tr, endedSectionStrings, centerlineNr);
             }

@@ -172,10 +172,8 @@ namespace StringLineEditor {
 
             // Luetaan pinnan kolmiot.
             var hasBadTriangles = 0;
-            // This path selects faces under every Surface, not just the first one whose name and
-            // coding were read above.
-            var pntSearchTxt = "lx:Surfaces/lx:Surface/lx:Definition/lx:Faces/lx:F";
-            var faceNodes = docNode.SelectNodes(pntSearchTxt, nsmgr);
+            var pntSearchTxt = "lx:Definition/lx:Faces/lx:F";
+            var faceNodes = surfaceNode.SelectNodes(pntSearchTxt, nsmgr);
             foreach (XmlNode faceNode in faceNodes) {
                 var triangle = new Triangle();
                 // Faces whose text does not parse or is not a valid triangle are counted as
@@ -196,8 +194,8 @@ namespace StringLineEditor {
             }
             // Luetaan pisteiden koordinaatit ja numero.
             docNode = doc.DocumentElement;
-            pntSearchTxt = "lx:Surfaces/lx:Surface/lx:Definition/lx:Pnts/lx:P";
-            var pointNodes = docNode.SelectNodes(pntSearchTxt, nsmgr);
+            pntSearchTxt = "lx:Definition/lx:Pnts/lx:P";
+            var pointNodes = surfaceNode.SelectNodes(pntSearchTxt, nsmgr);
             foreach (XmlNode pointNode in pointNodes) {
                 // The first attribute is taken as the point id, whatever its name. Points without
                 // attributes are skipped.

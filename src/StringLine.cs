@@ -622,14 +622,14 @@ namespace StringLineEditor
             double y = pt.X;  // flipped
             foreach (Point3d p2 in line2.Points.Skip(1))
             {
+                Point3d p1 = pt0;
+                pt0 = p2;
                 if (Math.Abs(y - p2.X) > maxDistance)
                 {
                     continue;
                 }
 
-                // Every segment is built from line2's first point pt0, not from consecutive
-                // points.
-                if (IsOnLineSegment(pt, pt0, p2, maxDistance))
+                if (IsOnLineSegment(pt, p1, p2, maxDistance))
                 {
                     return true;
                 }

@@ -264,20 +264,19 @@ namespace StringLineEditor
             if (linesToRemove.Contains(line1) || line1.IsCenterline)
                continue;
 
-            int nrOfPoints = line1.Points.Count;
             for (int j = i + 1; j < linesSorted.Count; j++)
             {
                var line2 = linesSorted[j];
                if (!line1.IsOnSameSideAs(line2))
                   continue;
 
+               int nrOfPoints = line1.Points.Count;
                List<StringLine> l;
                if (!line1.RemoveDuplicatePoints(line2, tol, out l))
                   continue;
 
                newLines.AddRange(l);
-               // nrOfPoints is taken before the inner loop, so the removed count covers every
-               // partner line; nrOfLinesRemoved counts changes, not erased lines.
+               // nrOfLinesRemoved counts changes, not erased lines.
                if (line1.Points.Count > 1)
                {
                   line1.Draw(tr);

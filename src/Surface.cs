@@ -337,8 +337,7 @@ namespace StringLineEditor
 
       /// <summary>
       /// Removes earlier triangles that have a similar later triangle, so the last copy in each
-      /// group is kept. Remove deletes the first equal instance, and a triangle can be listed more
-      /// than once, so the count returned may exceed the triangles removed.
+      /// group is kept. Returns the number of triangles removed.
       /// </summary>
       internal int FixDuplicates()
       {
@@ -365,7 +364,7 @@ namespace StringLineEditor
             triangles.Remove(triangle);
          }
 
-         return removeList.Count;
+         return num - triangles.Count;
       }
    }
 }

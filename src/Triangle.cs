@@ -126,7 +126,7 @@ namespace StringLineEditor
             }
 
             //Make sure point is inside triangle:
-            LineSegment3d testLine = new LineSegment3d(pts_ToTest[0], pt1 - pt2); //Line from intersection along the direction of the first edge
+            LineSegment3d testLine = new LineSegment3d(pts_ToTest[0], (pt1 - pt2).GetNormal() * 1.0e6); //Line from intersection along the direction of the first edge, long enough to leave the triangle
             // Counts how many triangle edges the test segment from the intersection point touches;
             // an odd count is taken as inside.
             int numberOfHits = 0;

@@ -28,6 +28,13 @@ namespace Autodesk.AutoCAD {
                 if (line.Equals("NETLOAD", StringComparison.OrdinalIgnoreCase)) {
                     doc.Editor.WriteMessage("Assembly file name: ");
                     string dll = doc.Editor.ReadLine();
+                    // As AutoCAD does, references the runtime can't find are loaded from the plug-in's
+                    // folder, whatever their version.
+                    string folder = Path.GetDirectoryName(Path.GetFullPath(dll));
+                    AppDomain.CurrentDomain.AssemblyResolve += (sender, e) => {
+                        string file = Path.Combine(folder, new AssemblyName(e.Name).Name + ".dll");
+                        return File.Exists(file) ? Assembly.LoadFrom(file) : null;
+                    };
                     foreach (var method in Assembly.LoadFrom(dll).GetTypes()
                              .SelectMany(t => t.GetMethods(BindingFlags.Public | BindingFlags.Static))) {
                         var attribute = method.GetCustomAttribute<CommandMethodAttribute>();
