@@ -60,14 +60,15 @@ namespace StringLineEditor.Tests {
             return path;
         }
 
-        /// <summary>InfraModel file with the given breaklines, points and faces on one surface.</summary>
-        internal static string InfraModel(string breaklines, string points = "", string faces = "") {
+        /// <summary>InfraModel file with the given breaklines, points and faces on one surface, then
+        /// the next surface if given.</summary>
+        internal static string InfraModel(string breaklines, string points = "", string faces = "", string nextSurface = "") {
             return WriteFile("tie.xml", "<LandXML xmlns=\"http://www.landxml.org/schema/LandXML-1.2\">"
                 + "<Surfaces name=\"Tie\"><Surface name=\"Pinta\">"
                 + "<Feature code=\"IM_coding\"><Property label=\"infraCoding\" value=\"213100\"/></Feature>"
                 + "<SourceData><Breaklines>" + breaklines + "</Breaklines></SourceData>"
                 + "<Definition surfType=\"TIN\"><Pnts>" + points + "</Pnts><Faces>" + faces + "</Faces></Definition>"
-                + "</Surface></Surfaces></LandXML>");
+                + "</Surface>" + nextSurface + "</Surfaces></LandXML>");
         }
 
         internal static string Breakline(string name, string code, string points) {

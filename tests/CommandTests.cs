@@ -30,8 +30,9 @@ namespace StringLineEditor.Tests {
             + "<P id=\"3\">6700010 2500000 12</P><P id=\"4\">6700010 2500010 13</P><P id=\"5\">6700010.0004 2500010 13</P>";
 
         [Fact]
-        public void ImportSurfaceDrawsEachValidFaceWithSwappedCorners() {
-            string file = Cad.InfraModel("", Points, "<F>1 2 3</F><F>2 4 3</F><F>1 1 2</F>");
+        public void ImportSurfaceDrawsEachValidFaceOfTheFirstSurfaceWithSwappedCorners() {
+            string file = Cad.InfraModel("", Points, "<F>1 2 3</F><F>2 4 3</F><F>1 1 2</F>",
+                "<Surface name=\"Pohja\"><Definition surfType=\"TIN\"><Pnts><P id=\"2\">0 0 9</P></Pnts><Faces><F>1 2 3</F></Faces></Definition></Surface>");
             var db = new Database();
 
             string output = Cad.Run(db, MILEREXCommands.ImportSurface, file);
@@ -42,6 +43,7 @@ namespace StringLineEditor.Tests {
             Assert.Equal(new Point3d(2500010, 6700000, 11), faces[1].GetVertexAt(0));
             Assert.Equal(new Point3d(2500010, 6700010, 13), faces[1].GetVertexAt(1));
             Assert.Equal(new Point3d(2500000, 6700010, 12), faces[1].GetVertexAt(2));
+            Assert.Contains("More than one surfaces in file, using first.", output);
             Assert.Contains("Hylättiin 1 virheellistä kolmiota.", output);
             Assert.Contains("2 kolmiota ja 5 pistettä piirrettiin kuvaan.", output);
         }
@@ -100,17 +102,19 @@ namespace StringLineEditor.Tests {
         }
 
         [Fact]
-        public void ExtendLinesToSurfaceCutsACrossingLineAndExtendsAShortOne() {
+        public void ExtendLinesToSurfaceCutsACrossingLineAndExtendsAShortOneButLeavesALineBesideIt() {
             var db = new Database();
             Cad.Add(db, "T00011_Pinta", new Face(new Point3d(0, 0, 0), new Point3d(10, 0, 0), new Point3d(0, 10, 0), true, true, true, true));
             var crossing = Cad.Add(db, "0", new Line(new Point3d(2, 2, 3), new Point3d(2, 2, -7)));
             var shortLine = Cad.Add(db, "0", new Line(new Point3d(3, 3, 10), new Point3d(3, 3, 5)));
+            var beside = Cad.Add(db, "0", new Line(new Point3d(12, 2, 3), new Point3d(12, 2, -7)));
 
             string output = Cad.Run(db, MILEREXCommands.ExtendLinesToSurface, "all", "all");
 
             Assert.Equal(new Point3d(2, 2, 0), crossing.StartPoint);
             Assert.Equal(new Point3d(2, 2, -7), crossing.EndPoint);
             Assert.Equal(new Point3d(3, 3, 0), shortLine.EndPoint);
+            Assert.Equal(new Point3d(12, 2, 3), beside.StartPoint);
             Assert.Contains("Katkaistiin alusta 1 viivaa, lopusta 0 viivaa", output);
             Assert.Contains("Jatkettiin alusta 0 viivaa, lopusta 1 viivaa", output);
         }

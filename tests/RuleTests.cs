@@ -70,7 +70,7 @@ namespace StringLineEditor.Tests {
         }
 
         [Fact]
-        public void RemoveDuplicatePointsSplitsALineAtTheSharedRunOnly() {
+        public void RemoveDuplicatePointsSplitsALineAtTheSharedRunOfAnySegmentOnly() {
             var line = Line("2.0", 0, 10, 20, 30, 40, 50, 60);
             List<StringLine> newLines;
 
@@ -82,6 +82,12 @@ namespace StringLineEditor.Tests {
 
             Assert.False(line.RemoveDuplicatePoints(Line("1.0", 10, 15), 0.004, out newLines));
             Assert.Equal(3, line.Points.Count);
+            var bent = new StringLine("127", "-7.0", false) { Points = new List<Point3d> {
+                new Point3d(-3.5, 10, 10), new Point3d(-3.5, 15, 10), new Point3d(-3.5, 20, 10), new Point3d(-7, 30, 10) } };
+            var straight = new StringLine("127", "-3.5", false) { Points = new List<Point3d> {
+                new Point3d(-5, 0, 10), new Point3d(-3.5, 10, 10), new Point3d(-3.5, 20, 10), new Point3d(-3.5, 30, 10) } };
+            Assert.True(bent.RemoveDuplicatePoints(straight, 0.004, out newLines));
+            Assert.Equal(new[] { new Point3d(-3.5, 20, 10), new Point3d(-7, 30, 10) }, bent.Points);
             var centerline = new StringLine("101", "0.0", true) { Points = Line("x", 0, 10, 20).Points };
             Assert.False(centerline.RemoveDuplicatePoints(Line("1.0", 0, 10, 20), 0.004, out newLines));
         }
@@ -119,13 +125,13 @@ namespace StringLineEditor.Tests {
         [Fact]
         public void FixDuplicatesKeepsTheLastOfSimilarTriangles() {
             var surface = new Surface();
-            foreach (var text in new[] { "1 2 3", "2 3 4", "3 1 2" }) {
+            foreach (var text in new[] { "1 2 3", "2 3 4", "2 1 3", "3 1 2" }) {
                 var triangle = new Triangle();
                 triangle.Read(text);
                 surface.Triangles.Add(triangle);
             }
 
-            Assert.Equal(1, surface.FixDuplicates());
+            Assert.Equal(2, surface.FixDuplicates());
             Assert.Equal(new[] { "2 3 4", "3 1 2" }, surface.Triangles.Select(t => t.ToString()));
         }
 
@@ -158,16 +164,43 @@ namespace StringLineEditor.Tests {
         }
 
         [Fact]
-        public void CombineCrossSectionsFollowsALineIdWhenThePointCountChanges() {
+        public void CombineCrossSectionsFollowsALineIdOrEndsTheStringsWhenThePointCountChanges() {
+            foreach (var answer in new[] { "k", "e" }) {
+                var db = new Database();
+                CommandTests.CrossSection(db, 0, new[] { -3.5, 0, 3.5 }, new[] { 9.5, 10, 9.5 });
+                CommandTests.CrossSection(db, 10, new[] { -3.5, 0, 3.5 }, new[] { 9.5, 10, 9.5 });
+                CommandTests.CrossSection(db, 20, new[] { -3.5, 0, 2, 3.5 }, new[] { 9.5, 10, 9.8, 9.5 });
+                CommandTests.CrossSection(db, 30, new[] { -3.5, 0, 2, 3.5 }, new[] { 9.5, 10, 9.8, 9.5 });
+
+                Cad.Run(db, MILEREXCommands.CombineCrossSections, "all", answer);
+
+                var edges = Cad.All<Polyline3d>(db).Where(p => p.Layer == "T00127_" + 3.5.ToString("0.00"));
+                Assert.Equal(answer == "k" ? new[] { "0 10 20 30" } : new[] { "0 10", "20 30" },
+                             edges.Select(p => string.Join(" ", Cad.Vertices(db, p).Select(v => v.Y == 3.5 ? v.X : -1))));
+            }
+        }
+
+        [Fact]
+        public void StringsCleanupCountsEachPointRemovedFromALineTrimmedByTwoLines() {
             var db = new Database();
-            CommandTests.CrossSection(db, 0, new[] { -3.5, 0, 3.5 }, new[] { 9.5, 10, 9.5 });
-            CommandTests.CrossSection(db, 10, new[] { -3.5, 0, 3.5 }, new[] { 9.5, 10, 9.5 });
-            CommandTests.CrossSection(db, 20, new[] { -3.5, 0, 2, 3.5 }, new[] { 9.5, 10, 9.8, 9.5 });
+            Action<string, double, double[]> line = (name, y, xs) => Cad.Add(db, "T00127_" + name,
+                new Polyline3d(Poly3dType.SimplePoly, new Point3dCollection(xs.Select(x => new Point3d(x, y, 10)).ToArray()), false));
+            line("0.0", 0, new[] { 0.0, 60 });
+            line("3.0", 3, new[] { 0.0, 10, 20, 30, 40, 50, 60 });
+            line("2.0", 3, new[] { 0.0, 10, 20 });
+            line("1.0", 3, new[] { 40.0, 50, 60 });
 
-            Cad.Run(db, MILEREXCommands.CombineCrossSections, "all", "k");
+            Cad.AnswerDialog<CleanupOptionsForm>(f => {
+                foreach (var box in new[] { "checkBoxDuplicateLines", "checkBoxUnnecessaryLines", "checkBoxUnnecessaryPoints" }) {
+                    Cad.Find<CheckBox>(f, box).Checked = false;
+                }
+                Cad.Find<CheckBox>(f, "checkBoxLinePoints").Checked = true;
+            }, "buttonOk");
+            string output = Cad.Run(db, MILEREXCommands.StringsCleanup, "all");
 
-            var edge = Cad.All<Polyline3d>(db).Single(p => p.Layer == "T00127_" + 3.5.ToString("0.00"));
-            Assert.Equal(new[] { 3.5, 3.5, 3.5 }, Cad.Vertices(db, edge).Select(p => p.Y));
+            var trimmed = Cad.All<Polyline3d>(db).Single(p => p.Layer == "T00127_3.0");
+            Assert.Equal(new[] { 20.0, 30, 40 }, Cad.Vertices(db, trimmed).Select(p => p.X));
+            Assert.Contains("poistettu 4 pistettä 2 viivasta.", output);
         }
 
         [Fact]
