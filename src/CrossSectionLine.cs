@@ -254,7 +254,6 @@ namespace StringLineEditor {
             Dictionary<int, Tuple<string, List<Point3d>>> endedSectionStrings;
             // A new point count means indexes no longer line up between stations.
             if (previousSectionPoints == null || previousSectionPoints.Count != sectionPoints.Count) {
-                endedSectionStrings = new Dictionary<int, Tuple<string, List<Point3d>>>();
                 // Without connecting, all the old strings end here.
                 if (tryConnectAtChangeStations && previousSectionPoints != null) {
                     ExtendStringLines(sectionStrings, sectionPoints, out endedSectionStrings);

@@ -193,7 +193,6 @@ namespace StringLineEditor {
                 return surface.NumTriangles != 0;
             }
             // Luetaan pisteiden koordinaatit ja numero.
-            docNode = doc.DocumentElement;
             pntSearchTxt = "lx:Definition/lx:Pnts/lx:P";
             var pointNodes = surfaceNode.SelectNodes(pntSearchTxt, nsmgr);
             foreach (XmlNode pointNode in pointNodes) {
