@@ -36,8 +36,8 @@ namespace StringLineEditor {
 
     /// <summary>
     /// Any earlier error flag is cleared on every edit, so the OK handler sees only the state of
-    /// the latest text. Parsing uses the invariant culture, so the decimal separator is always a
-    /// point.
+    /// the latest text. Parsing uses the invariant culture after a decimal comma is turned into a
+    /// point, so both separators read the same.
     /// </summary>
     private void textBoxAccuracy_TextChanged(object sender, EventArgs e) {
       String newValString = this.textBoxAccuracy.Text;
@@ -45,7 +45,7 @@ namespace StringLineEditor {
       if (newValString == "")
         return;
       Double newVal=0.0;
-      if(Double.TryParse(newValString,System.Globalization.NumberStyles.Any,System.Globalization.NumberFormatInfo.InvariantInfo, out newVal))
+      if(Double.TryParse(newValString.Replace(',', '.'),System.Globalization.NumberStyles.Float,System.Globalization.NumberFormatInfo.InvariantInfo, out newVal))
         Tolerance = newVal;
       else
         errorProvider1.SetError(textBoxAccuracy, "Virheellinen lukuarvo");

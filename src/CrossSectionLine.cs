@@ -109,8 +109,8 @@ namespace StringLineEditor {
             // To leave ground texture (synkkapinta) points including only sections crossing triangle nets,
             // vertices on the same line as its neighbours and within given distance (threshold) are removed
             List<Tuple<Point3d, PointInfo>> removePointCandidates = new List<Tuple<Point3d, PointInfo>>();
-            // Candidate order must match the polyline's vertex order, because indexes found here
-            // are later matched against vertices by position.
+            // Points found here are later matched against the polyline's vertices by their
+            // coordinates, so the candidate order need not match the vertex order.
             removePointCandidates.AddRange(LeftEdgePoints);
             removePointCandidates.AddRange(RoadPoints);
             removePointCandidates.AddRange(RightEdgePoints);
@@ -130,7 +130,7 @@ namespace StringLineEditor {
             }
 
             #region Get lines
-            List<int> removePoints = new List<int>();
+            List<Point3d> removePoints = new List<Point3d>();
             // prev is the last kept point, so a run of removed points is tested against one fixed
             // start and not its removed neighbours.
             int prev = 0;
@@ -145,7 +145,7 @@ namespace StringLineEditor {
                 Point3d p = removePointCandidates[i].Item1;
                 Point3d p1 = removePointCandidates[i + 1].Item1;
                 if (StringLine.IsOnLineSegment(p, p0, p1, maxDistance)) {
-                    removePoints.Add(i);
+                    removePoints.Add(p);
                 } else {
                     prev = i;
                 }
@@ -163,10 +163,9 @@ namespace StringLineEditor {
                 return 0;
             }
             ObjectIdCollection vxReadIds = new ObjectIdCollection();
-            int k = 0;
             foreach (ObjectId vxId in line3d) {
-                // k counts every vertex, so indexes in removePoints map to vertices by position.
-                if (removePoints.Contains(k++)) {
+                // Each point in removePoints picks one vertex at its coordinates.
+                if (removePoints.Remove(((PolylineVertex3d)tr.GetObject(vxId, OpenMode.ForRead)).Position)) {
                     vxReadIds.Add(vxId);
                 }
             }
@@ -216,18 +215,18 @@ namespace StringLineEditor {
             var sectionRightSoddingPoints = new Dictionary<int, Tuple<string, List<Point3d>>>();
             var sectionLeftEdgePoints = new Dictionary<int, Tuple<string, List<Point3d>>>();
             var sectionRightEdgePoints = new Dictionary<int, Tuple<string, List<Point3d>>>();
-            // Passed by value, so changes inside DrawOrExtendSection never come back here and the
-            // value stays zero.
+            // Passed by reference, so the centre line found inside DrawOrExtendSection comes back
+            // here.
             int centerlineNr = 0;
             foreach (var crossSectionItem in crossSectionLines) {
                 CrossSectionLine crossSectionLine = crossSectionItem.Value;
                 // Matching must be done so that sectionPoints properties after the update are in right order
-                DrawOrExtendSection(tr, previous == null ? null : previous.LeftRoadPoints, crossSectionLine.LeftRoadPoints, sectionLeftRoadPoints, centerlineNr, tryConnectAtChangeStations); // first LeftRoadPoints has to be added
-                DrawOrExtendSection(tr, previous == null ? null : previous.RightRoadPoints, crossSectionLine.RightRoadPoints, sectionRightRoadPoints, centerlineNr, tryConnectAtChangeStations);
-                DrawOrExtendSection(tr, previous == null ? null : previous.LeftSoddingPoints, crossSectionLine.LeftSoddingPoints, sectionLeftSoddingPoints, centerlineNr, tryConnectAtChangeStations);
-                DrawOrExtendSection(tr, previous == null ? null : previous.RightSoddingPoints, crossSectionLine.RightSoddingPoints, sectionRightSoddingPoints, centerlineNr, tryConnectAtChangeStations);
-                DrawOrExtendSection(tr, previous == null ? null : previous.LeftEdgePoints, crossSectionLine.LeftEdgePoints, sectionLeftEdgePoints, centerlineNr, tryConnectAtChangeStations);
-                DrawOrExtendSection(tr, previous == null ? null : previous.RightEdgePoints, crossSectionLine.RightEdgePoints, sectionRightEdgePoints, centerlineNr, tryConnectAtChangeStations);
+                DrawOrExtendSection(tr, previous == null ? null : previous.LeftRoadPoints, crossSectionLine.LeftRoadPoints, sectionLeftRoadPoints, ref centerlineNr, tryConnectAtChangeStations); // first LeftRoadPoints has to be added
+                DrawOrExtendSection(tr, previous == null ? null : previous.RightRoadPoints, crossSectionLine.RightRoadPoints, sectionRightRoadPoints, ref centerlineNr, tryConnectAtChangeStations);
+                DrawOrExtendSection(tr, previous == null ? null : previous.LeftSoddingPoints, crossSectionLine.LeftSoddingPoints, sectionLeftSoddingPoints, ref centerlineNr, tryConnectAtChangeStations);
+                DrawOrExtendSection(tr, previous == null ? null : previous.RightSoddingPoints, crossSectionLine.RightSoddingPoints, sectionRightSoddingPoints, ref centerlineNr, tryConnectAtChangeStations);
+                DrawOrExtendSection(tr, previous == null ? null : previous.LeftEdgePoints, crossSectionLine.LeftEdgePoints, sectionLeftEdgePoints, ref centerlineNr, tryConnectAtChangeStations);
+                DrawOrExtendSection(tr, previous == null ? null : previous.RightEdgePoints, crossSectionLine.RightEdgePoints, sectionRightEdgePoints, ref centerlineNr, tryConnectAtChangeStations);
                 previous = crossSectionLine;
             }
             // Draw rest of the stringlines
@@ -249,7 +248,7 @@ namespace StringLineEditor {
                                                 List<Tuple<Point3d, PointInfo>> previousSectionPoints,
                                                 List<Tuple<Point3d, PointInfo>> sectionPoints,
                                                 Dictionary<int, Tuple<string, List<Point3d>>> sectionStrings,
-                                                int centerlineNr,
+                                                ref int centerlineNr,
                                                 bool tryConnectAtChangeStations) {
             Dictionary<int, Tuple<string, List<Point3d>>> endedSectionStrings;
             // A new point count means indexes no longer line up between stations.

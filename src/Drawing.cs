@@ -101,15 +101,14 @@ namespace StringLineEditor
 
         internal static double? PromptForValue(string prompt, double defaultValue)
         {
-            string defaultValueString = defaultValue.ToString(CultureInfo.InvariantCulture);
+            string defaultValueString = defaultValue.ToString(CultureInfo.CurrentCulture);
             string response = PromptForValue(prompt, defaultValueString);
 
             double value;
 
-            // The default is formatted with the invariant culture but parsed with the current
-            // culture, so where the decimal separator is a comma, "2.5" may parse to a different
-            // value or fail. A cancelled prompt comes back as null, fails the parse and returns
-            // null.
+            // The default is formatted and parsed with the current culture, so an accepted
+            // default gives back its own value. A cancelled prompt comes back as null, fails the
+            // parse and returns null.
             if (!double.TryParse(response, out value))
             {
                 return null;

@@ -127,11 +127,11 @@ namespace StringLineEditor {
 
             // Kirjoitetaan xml-tiedostoon.
             try {
-                // createNewFile selects between the "_u" copy and overwriting the input. Only
-                // XmlException is caught here.
+                // createNewFile selects between the "_u" copy and overwriting the input. A file
+                // that can't be written is reported as a failure.
                 doc.Save(createNewFile ? OutputFilePath : InputFilePath);
             }
-            catch (XmlException e) {
+            catch (Exception e) {
                 Drawing.WriteLine(e.Message);
                 return false;
             }
@@ -297,7 +297,7 @@ namespace StringLineEditor {
                     Point3d pt = kvp.Value;
                     // Coordinates are written in Y X Z order, six decimals. Swapping this order
                     // would transpose every point in the file.
-                    nodeP.InnerText = string.Format("{0:F6} {1:F6} {2:F6}", pt.Y, pt.X, pt.Z);
+                    nodeP.InnerText = string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0:F6} {1:F6} {2:F6}", pt.Y, pt.X, pt.Z);
                     pnts.AppendChild(nodeP);
 
                     if (pt.Z < minZ) {
@@ -566,9 +566,11 @@ namespace StringLineEditor {
                 if (referenceNode == null) {
                     var variantNode = docNode.SelectSingleNode("lx:Surfaces/lx:Surface/lx:SourceData", nsmgr);
                     if (variantNode == null) {
-                        var surfaceNode = docNode.SelectSingleNode("lx:Surfaces/lx:Surface", nsmgr);
-                        // SourceData is created under the first Surface when missing, so the lines
-                        // land in the same place ReadSourceDataLines reads from.
+                        var surfaceNode = docNode.SelectSingleNode("lx:Surfaces/lx:Surface", nsmgr)
+                            ?? AddNode(variantsNode ?? AddNode(docNode, "Surfaces", false), "Surface", false);
+                        // SourceData is created under the first Surface when missing, and Surfaces
+                        // and Surface with it, so the lines land in the same place
+                        // ReadSourceDataLines reads from.
                         variantNode = AddNode(surfaceNode, "SourceData", true);
                     }
                     referenceNode = AddNode(variantNode, "Breaklines", false);

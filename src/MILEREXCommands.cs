@@ -323,9 +323,10 @@ namespace StringLineEditor {
       }
 
       int numLines; 
-      // A failure is reported, but the command still continues to the surface step.
+      // A failure is reported and the command stops, as it does after the surface step.
       if (!xmlFile.WriteLines(stringLines, out numLines)) {
         Drawing.WriteLine("Taiteviivoja kirjoitus ei onnistunut, lopetetaan.");
+        return;
       }
 
       // Duplicates are removed before writing, so the triangle count in the summary reflects the

@@ -113,8 +113,8 @@ namespace StringLineEditor {
                lineId = activeLineId;
             } else {
                 // Without an active line, the surface value formatted with two decimals and the
-                // current culture becomes the id, e.g. 12.345 -> "12.35".
-                lineId = String.Format("{0:0.00}", surface);
+                // invariant culture becomes the id, e.g. 12.345 -> "12.35".
+                lineId = String.Format(CultureInfo.InvariantCulture, "{0:0.00}", surface);
             }
             isOk = true;
         }
@@ -127,7 +127,7 @@ namespace StringLineEditor {
             // Fields are separated by '|', so a lineId containing '|' would shift the fields when
             // the row is read back. Station keeps three decimals, matching the millimetre
             // StationId.
-            return String.Format("{0}|{1:0.000}|{2:0.00}|{3:0}",
+            return String.Format(CultureInfo.InvariantCulture, "{0}|{1:0.000}|{2:0.00}|{3:0}",
                     lineId, station, surface, layerId);
         }
 

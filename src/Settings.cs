@@ -141,6 +141,9 @@ namespace StringLineEditor {
 
             DefaultFileName = GetSetting(key, "DefaultFileName", 
                 Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "\\IMExport.xml");
+            if (null != key) {
+                key.Close();
+            }
         }
 
 
@@ -180,6 +183,7 @@ namespace StringLineEditor {
                 RemoveCoPlanarPointsFromLines ? "true" : "false");
 
             WriteSetting (key, "DefaultFileName", DefaultFileName);
+            key.Close();
          }
         
 

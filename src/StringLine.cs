@@ -72,7 +72,7 @@ namespace StringLineEditor
                     string[] alignmentParts = alignmentName.Split(new char[] { '_'});
 
                     double chainOnKm;
-                    double.TryParse(alignmentParts[0], out chainOnKm);
+                    double.TryParse(alignmentParts[0], System.Globalization.NumberStyles.Any, System.Globalization.NumberFormatInfo.InvariantInfo, out chainOnKm);
                     // Scales the km code by 100 and nudges it away from zero before truncating, so
                     // binary rounding cannot drop a unit: 12.3 gives 1230, not 1229, and -0.5
                     // gives -50.
@@ -83,9 +83,9 @@ namespace StringLineEditor
                         string metersOnKM = alignmentParts[1].Split(new char[] { ' ' })[0];
                         int meters;
                         int.TryParse(metersOnKM, out meters);
-                        // Adds the meters after '_' to the scaled value, so "12.3_45 L" gives 1230
-                        // + 45 = 1275. A meters part that does not parse adds 0.
-                        chain = chain + meters;
+                        // Adds the meters after '_' away from zero, so "12.3_45 L" gives 1230 + 45
+                        // = 1275 and "-0.5_30" gives -80. A meters part that does not parse adds 0.
+                        chain = chain + ((chainOnKm < 0) ? -meters : meters);
                     }
 
                     return chain;
@@ -351,7 +351,7 @@ namespace StringLineEditor
         private string AsString(Point3d pt)
         {
             // Writes Y before X to match the northing-first order that ReadPoints expects.
-            return string.Format("{0:0.000000} {1:0.000000} {2:0.000000}", pt.Y, pt.X, pt.Z);
+            return string.Format(System.Globalization.NumberFormatInfo.InvariantInfo, "{0:0.000000} {1:0.000000} {2:0.000000}", pt.Y, pt.X, pt.Z);
         }
 
         #endregion
@@ -617,14 +617,14 @@ namespace StringLineEditor
                 return true;
             }
 
-            // Only the X coordinate is compared, as a cheap filter before the exact segment
-            // distance test.
+            // Only the X coordinate is compared with the X range of the segment, as a cheap filter
+            // before the exact segment distance test.
             double y = pt.X;  // flipped
             foreach (Point3d p2 in line2.Points.Skip(1))
             {
                 Point3d p1 = pt0;
                 pt0 = p2;
-                if (Math.Abs(y - p2.X) > maxDistance)
+                if (y < Math.Min(p1.X, p2.X) - maxDistance || y > Math.Max(p1.X, p2.X) + maxDistance)
                 {
                     continue;
                 }

@@ -571,6 +571,7 @@ namespace StringLineEditor
                   if (!File.Exists(casingFile))
                      casingFile = null;
                }
+               hkljm.Close();
             }
          }
 

@@ -75,6 +75,11 @@ namespace StringLineEditor
          using (var trans = tr.StartTransaction())
          {
             triangles.Clear();
+            points.Clear();
+            ptIndexes.Clear();
+            pointIndex = 0;
+            InfraCode = null;
+            Name = null;
             var nrOfFailedTriangles = 0;
             foreach (ObjectId objId in objIds)
             {
