@@ -52,6 +52,18 @@ namespace StringLineEditor.Tests {
             return (T)form.Controls.Find(name, true)[0];
         }
 
+        /// <summary>Runs the action in the named culture, such as fi-FI with its decimal comma,
+        /// then sets the culture back.</summary>
+        internal static void InCulture(string name, Action action) {
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo(name);
+            try {
+                action();
+            } finally {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
+
         internal static string WriteFile(string name, string text) {
             string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);

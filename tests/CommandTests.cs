@@ -60,6 +60,11 @@ namespace StringLineEditor.Tests {
             Assert.Equal(2, Cad.All<Face>(db).Count);
 
             db = new Database();
+            Cad.InCulture("fi-FI", () => output = Cad.Run(db, MILEREXCommands.ImportSurfaceWithCheck, file, "", ""));
+            Assert.Contains("Dulikaattipiste pintamallissa", output);
+            Assert.Equal(2, Cad.All<Face>(db).Count);
+
+            db = new Database();
             output = Cad.Run(db, MILEREXCommands.ImportSurfaceWithCheck, file, "abc");
 
             Assert.Contains("Virheellinen toleranssin arvo.", output);
@@ -86,7 +91,7 @@ namespace StringLineEditor.Tests {
             Assert.Equal(6, Cad.All<Polyline3d>(db).Count);
 
             Cad.AnswerDialog<CleanupOptionsForm>(f => {
-                Cad.Find<TextBox>(f, "textBoxAccuracy").Text = "0.004";
+                Cad.Find<TextBox>(f, "textBoxAccuracy").Text = "0,004";
                 foreach (var box in new[] { "checkBoxDuplicateLines", "checkBoxLinePoints", "checkBoxUnnecessaryLines", "checkBoxUnnecessaryPoints" }) {
                     Cad.Find<CheckBox>(f, box).Checked = true;
                 }
@@ -145,7 +150,7 @@ namespace StringLineEditor.Tests {
                 CrossSection(db, station, new[] { -3.5, 0, 3.5 }, new[] { 9.5, 10, 9.5 + station / 10 });
             }
 
-            Cad.Run(db, MILEREXCommands.CombineCrossSections, "all", "e");
+            Cad.InCulture("fi-FI", () => Cad.Run(db, MILEREXCommands.CombineCrossSections, "all", "e"));
 
             var lines = Cad.All<Polyline3d>(db).Where(p => p.Layer.StartsWith("T00127_")).ToList();
             Assert.Equal(new[] { "T00127_-3.50", "T00127_0.00", "T00127_3.50" }, lines.Select(p => p.Layer));
@@ -159,12 +164,14 @@ namespace StringLineEditor.Tests {
             double[] offsets = { -6, -3, 0, 3, 6 }, heights = { 9, 10, 10, 9.5, 9 };
             var plain = CrossSection(db, 0, offsets, heights);
             var edge = CrossSection(db, 10, offsets, heights, 3);
+            var reversed = CrossSection(db, 20, offsets.Reverse().ToArray(), heights.Reverse().ToArray());
 
             string output = Cad.Run(db, MILEREXCommands.CrossSectionCleanup, "all", "", "k");
 
             Assert.Equal(new[] { -6.0, -3, 0, 6 }, Cad.Vertices(db, plain).Select(p => p.Y));
             Assert.Equal(offsets, Cad.Vertices(db, edge).Select(p => p.Y));
-            Assert.Contains("Poistettu 1 taitepistettä 1 viivasta.", output);
+            Assert.Equal(new[] { 6.0, 0, -3, -6 }, Cad.Vertices(db, reversed).Select(p => p.Y));
+            Assert.Contains("Poistettu 2 taitepistettä 2 viivasta.", output);
         }
 
         [Fact]
@@ -177,7 +184,7 @@ namespace StringLineEditor.Tests {
             Cad.Add(db, "T00011_Pinta", new Face(new Point3d(0, 0, 1), new Point3d(10, 0, 2), new Point3d(0, 10, 3), true, true, true, true));
             string copy = Path.Combine(Path.GetDirectoryName(file), "tie_u.xml");
 
-            foreach (bool asSourceData in new[] { false, true }) {
+            foreach (bool asSourceData in new[] { false, true }) Cad.InCulture("fi-FI", () => {
                 Cad.AnswerDialog<ExportOptionsForm>(f => {
                     Cad.Find<RadioButton>(f, asSourceData ? "radioButtonAsSourceData" : "radioButtonAsAlignment").Checked = true;
                     foreach (var box in new[] { "checkBoxEraseSourceData", "checkBoxEraseIrregularLines", "checkBoxEraseSurfaces", "checkBoxRemoveDuplicateTriangles" }) {
@@ -197,7 +204,7 @@ namespace StringLineEditor.Tests {
                 string lines = asSourceData ? "//lx:SourceData/lx:Breaklines/lx:Breakline" : "//lx:Alignments/lx:Alignment/lx:CoordGeom/lx:IrregularLine";
                 Assert.Equal(2, xml.SelectNodes(lines, ns).Count);
                 Assert.Equal(asSourceData ? 0 : 1, xml.SelectNodes("//lx:Feature[@code='IM_stringlineLayers']", ns).Count);
-            }
+            });
 
             var imported = new Database();
             Cad.Run(imported, MILEREXCommands.ImportStrings, copy);
@@ -205,6 +212,17 @@ namespace StringLineEditor.Tests {
             var before = Cad.All<Polyline3d>(db).Select(p => p.Layer + string.Join(";", Cad.Vertices(db, p)));
             var after = Cad.All<Polyline3d>(imported).Select(p => p.Layer + string.Join(";", Cad.Vertices(imported, p)));
             Assert.Equal(before.OrderBy(s => s), after.OrderBy(s => s));
+
+            string bare = Cad.WriteFile("tyhja.xml", "<LandXML xmlns=\"http://www.landxml.org/schema/LandXML-1.2\"/>");
+            string bareCopy = Path.Combine(Path.GetDirectoryName(bare), "tyhja_u.xml");
+            Cad.AnswerDialog<ExportOptionsForm>(f => Cad.Find<RadioButton>(f, "radioButtonAsSourceData").Checked = true, "buttonOk");
+            Cad.Run(db, MILEREXCommands.ExportStrings, bare, "all", "");
+            Assert.Contains("2 taiteviivaa piirrettiin kuvaan.", Cad.Run(new Database(), MILEREXCommands.ImportStrings, bareCopy));
+
+            File.Delete(bareCopy);
+            Directory.CreateDirectory(bareCopy);
+            Cad.AnswerDialog<ExportOptionsForm>(f => { }, "buttonOk");
+            Assert.DoesNotContain("kirjoitettu tiedostoon", Cad.Run(db, MILEREXCommands.ExportStrings, bare, "all", ""));
         }
     }
 }

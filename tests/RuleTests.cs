@@ -59,8 +59,8 @@ namespace StringLineEditor.Tests {
 
             Assert.Equal(new[] { "-0.03", "-0.01", "0.0", "2.0", "2.0" },
                          lines.GetLinesSorted(StringLines.SortOrder.FromLeftToRight).Select(l => l.AlignmentName));
-            Assert.Equal(new[] { -3, -1, 200, 200, 0 },
-                         lines.GetLinesSorted(StringLines.SortOrder.FromEdgesToMiddle).Select(l => l.SurfaceNr));
+            Cad.InCulture("fi-FI", () => Assert.Equal(new[] { -3, -1, 200, 200, 0 },
+                         lines.GetLinesSorted(StringLines.SortOrder.FromEdgesToMiddle).Select(l => l.SurfaceNr)));
             Assert.Equal(5, lines.GetLinesSorted(StringLines.SortOrder.FromEdgesToMiddle).Distinct().Count());
 
             lines.Lines.Clear();
@@ -82,6 +82,10 @@ namespace StringLineEditor.Tests {
 
             Assert.False(line.RemoveDuplicatePoints(Line("1.0", 10, 15), 0.004, out newLines));
             Assert.Equal(3, line.Points.Count);
+            var crossing = Line("1.0", -10, 5, 10, 15, 30);
+            Assert.True(crossing.RemoveDuplicatePoints(Line("0.5", 0, 20), 0.004, out newLines));
+            Assert.Equal(new[] { -10.0, 5 }, crossing.Points.Select(p => p.X));
+            Assert.Equal(new[] { 15.0, 30 }, newLines.Single().Points.Select(p => p.X));
             var bent = new StringLine("127", "-7.0", false) { Points = new List<Point3d> {
                 new Point3d(-3.5, 10, 10), new Point3d(-3.5, 15, 10), new Point3d(-3.5, 20, 10), new Point3d(-7, 30, 10) } };
             var straight = new StringLine("127", "-3.5", false) { Points = new List<Point3d> {
@@ -98,7 +102,7 @@ namespace StringLineEditor.Tests {
             Assert.True(row.IsOk);
             Assert.Equal(120500, row.StationId);
             Assert.Equal(0, row.LayerId);
-            Assert.Equal("-3.50|120.500|-3.50|0", row.ToString());
+            Cad.InCulture("fi-FI", () => Assert.Equal("-3.50|120.500|-3.50|0", row.ToString()));
             Assert.Equal(9, new PointInfo("a|1|2").LayerId);
             Assert.False(new PointInfo("a|1").IsOk);
             Assert.False(new PointInfo("a|x|2").IsOk);
@@ -112,7 +116,7 @@ namespace StringLineEditor.Tests {
             Assert.Equal(10, info.LayerId);
             Assert.Equal(70000, info.StationId);
             Assert.True(info.IsSectionEdge);
-            Assert.Equal(2.25.ToString("0.00"), info.LineId);
+            Assert.Equal("2.25", info.LineId);
             Assert.Equal("L1", new PointInfo("L1", vertex).LineId);
 
             vertex.XData = new ResultBuffer(new TypedValue(1001, "MILEREX"), new TypedValue(1000, "9"),
@@ -133,6 +137,22 @@ namespace StringLineEditor.Tests {
 
             Assert.Equal(2, surface.FixDuplicates());
             Assert.Equal(new[] { "2 3 4", "3 1 2" }, surface.Triangles.Select(t => t.ToString()));
+        }
+
+        [Fact]
+        public void SelectTakesOnlyTheFacesOfTheLatestSelection() {
+            var db = new Database();
+            var first = Cad.Add(db, "T00011_Pinta", new Face(new Point3d(0, 0, 1), new Point3d(10, 0, 1), new Point3d(0, 10, 1), true, true, true, true));
+            var second = Cad.Add(db, "T00012_Pohja", new Face(new Point3d(0, 0, 5), new Point3d(10, 0, 5), new Point3d(0, 10, 5), true, true, true, true));
+            var surface = new Surface();
+
+            Cad.Run(db, () => {
+                surface.Select("?");
+                surface.Select("?");
+            }, first.Handle.ToString("X"), second.Handle.ToString("X"));
+
+            Assert.Equal("12", surface.InfraCode);
+            Assert.Equal(new[] { 5.0, 5, 5 }, surface.Points.Values.Select(p => p.Z));
         }
 
         [Fact]
@@ -174,7 +194,7 @@ namespace StringLineEditor.Tests {
 
                 Cad.Run(db, MILEREXCommands.CombineCrossSections, "all", answer);
 
-                var edges = Cad.All<Polyline3d>(db).Where(p => p.Layer == "T00127_" + 3.5.ToString("0.00"));
+                var edges = Cad.All<Polyline3d>(db).Where(p => p.Layer == "T00127_3.50");
                 Assert.Equal(answer == "k" ? new[] { "0 10 20 30" } : new[] { "0 10", "20 30" },
                              edges.Select(p => string.Join(" ", Cad.Vertices(db, p).Select(v => v.Y == 3.5 ? v.X : -1))));
             }
