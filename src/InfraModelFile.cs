@@ -568,8 +568,8 @@ namespace StringLineEditor {
                     if (variantNode == null) {
                         var surfaceNode = docNode.SelectSingleNode("lx:Surfaces/lx:Surface", nsmgr)
                             ?? AddNode(variantsNode ?? AddNode(docNode, "Surfaces", false), "Surface", false);
-                        // SourceData is created under the first Surface when missing, and Surfaces
-                        // and Surface with it, so the lines land in the same place
+                        // SourceData is created under the first Surface when missing, and the
+                        // Surface too when the file has none, so the lines land in the same place
                         // ReadSourceDataLines reads from.
                         variantNode = AddNode(surfaceNode, "SourceData", true);
                     }
