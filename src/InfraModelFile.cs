@@ -449,11 +449,11 @@ namespace StringLineEditor {
             var searchStr = "lx:Alignment/lx:CoordGeom/lx:IrregularLine";
             // Precondition: an Alignments element must exist, otherwise parentNode is null.
             // WriteLines only calls this from the branch where it was found.
-            var iregularLineNodes = parentNode.SelectNodes(searchStr, nsmgr);
-            foreach (XmlNode iregularLineNode in iregularLineNodes) {
+            var irregularLineNodes = parentNode.SelectNodes(searchStr, nsmgr);
+            foreach (XmlNode irregularLineNode in irregularLineNodes) {
                 // This assumes IrregularLine sits at Alignment/CoordGeom/IrregularLine, so its
                 // grandparent is the Alignment directly under Alignments.
-                var alignment = iregularLineNode.ParentNode.ParentNode;
+                var alignment = irregularLineNode.ParentNode.ParentNode;
                 parentNode.RemoveChild(alignment);
             }
 
@@ -469,9 +469,9 @@ namespace StringLineEditor {
         /// <summary>
         /// Kirjoittaa linjat xml-tiedostoon.
         /// </summary>
-        internal bool WriteLines(StringLines lines, out int numLineswWritten) {
+        internal bool WriteLines(StringLines lines, out int numLinesWritten) {
 
-            numLineswWritten = 0;
+            numLinesWritten = 0;
             if (!isLoaded) {
                 return false;
             }
@@ -584,7 +584,7 @@ namespace StringLineEditor {
                 // accepted.
                 try {
                     if (line.AddToXml(referenceNode, lines.InfraCodings)) {
-                        numLineswWritten++;
+                        numLinesWritten++;
                     }
                 } catch(Exception e) {
                     Drawing.WriteLine("Error writing xml, line : {0} ({1})", line.AlignmentName, e.Message);

@@ -85,12 +85,12 @@ namespace StringLineEditor
             return null;
         }
 
-        protected XmlNode FindInfraModelFeature(XmlNode prentNode, string featureCode, XmlNamespaceManager nsmgr)
+        protected XmlNode FindInfraModelFeature(XmlNode parentNode, string featureCode, XmlNamespaceManager nsmgr)
         {
             // The caller's nsmgr must bind the "lx" prefix to the document namespace, or the query
             // finds nothing.
             string path = string.Format("lx:Feature[@code=\"{0}\"]", featureCode);
-            return prentNode.SelectSingleNode(path, nsmgr);
+            return parentNode.SelectSingleNode(path, nsmgr);
         }
     }
 }

@@ -316,23 +316,23 @@ namespace StringLineEditor
 
          var linesToRemove = new List<StringLine>();
 
-         var linesLeftToRigth = GetLinesSorted(SortOrder.FromLeftToRight);
+         var linesLeftToRight = GetLinesSorted(SortOrder.FromLeftToRight);
 
          int numberOfLines = Lines.Count;
          for (int i = 1; i < numberOfLines; i++)
          {
-            var line1 = linesLeftToRigth[i];
+            var line1 = linesLeftToRight[i];
             if (line1.IsCenterline)
                continue;
 
-            var line0 = linesLeftToRigth[i - 1];
+            var line0 = linesLeftToRight[i - 1];
             if (line0.IsCenterline)
             {
                // With the centerline at the far left there is no other line to compare against.
                if (i == 1)
                   continue;
 
-               line0 = linesLeftToRigth[i - 2];
+               line0 = linesLeftToRight[i - 2];
             }
 
             if (line1.IsEqualTo(line0, Settings.CleanupTolerance))
@@ -370,12 +370,12 @@ namespace StringLineEditor
 
          var linesToRemove = new List<StringLine>();
 
-         var linesLeftToRigth = GetLinesSorted(SortOrder.FromLeftToRight);
+         var linesLeftToRight = GetLinesSorted(SortOrder.FromLeftToRight);
 
          int numberOfLines = Lines.Count;
          for (int i = 1; i < numberOfLines - 1; i++)
          {
-            var line1 = linesLeftToRigth[i];
+            var line1 = linesLeftToRight[i];
             if (line1.IsCenterline)
                continue;
 
@@ -385,14 +385,14 @@ namespace StringLineEditor
             // marked, line0 stays as index 0.
             for (int j = i - 1; j >= 0; j--)
             {
-               line0 = linesLeftToRigth[j];
+               line0 = linesLeftToRight[j];
                if (!linesToRemove.Contains(line0))
                   break;
             }
             if (line0 == null)
                continue;
 
-            var line2 = linesLeftToRigth[i + 1];
+            var line2 = linesLeftToRight[i + 1];
             if (line1.IsCoPlanarWith(line0, line2, Settings.CleanupTolerance))
                linesToRemove.Add(line1);
          }

@@ -198,7 +198,7 @@ namespace StringLineEditor
          return IntersectionMode.NoIntersect;
       }
 
-      internal bool AddPoint(string id, string imCoords, double checkTolerence)
+      internal bool AddPoint(string id, string imCoords, double checkTolerance)
       {
          if (string.IsNullOrEmpty(id) || string.IsNullOrEmpty(imCoords))
             return false;
@@ -226,9 +226,9 @@ namespace StringLineEditor
 
          // A duplicate check only runs for a positive tolerance. A duplicate only produces a
          // warning; the point is still stored under nr.
-         if (checkTolerence > 0.0000001)
+         if (checkTolerance > 0.0000001)
          {
-            var chk = FindPoint(pt, checkTolerence, nr);
+            var chk = FindPoint(pt, checkTolerance, nr);
             if (chk >= 0)
             {
                var cv = chkPoints[chk];

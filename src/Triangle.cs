@@ -118,15 +118,15 @@ namespace StringLineEditor
             intersectionPt = new Point3d();
 
             // Make sure line intersects the plane
-            Point3d[] pts_ToTest = p.IntersectWith(line);  
+            Point3d[] ptsToTest = p.IntersectWith(line);  
             // No point means the segment misses the plane or lies in it.
-            if(IsNullOrEmpty<Point3d>(pts_ToTest))
+            if(IsNullOrEmpty<Point3d>(ptsToTest))
             {
                 return false;
             }
 
             //Make sure point is inside triangle:
-            LineSegment3d testLine = new LineSegment3d(pts_ToTest[0], (pt1 - pt2).GetNormal() * 1.0e6); //Line from intersection along the direction of the first edge, long enough to leave the triangle
+            LineSegment3d testLine = new LineSegment3d(ptsToTest[0], (pt1 - pt2).GetNormal() * 1.0e6); //Line from intersection along the direction of the first edge, long enough to leave the triangle
             // Counts how many triangle edges the test segment from the intersection point touches;
             // an odd count is taken as inside.
             int numberOfHits = 0;
@@ -154,7 +154,7 @@ namespace StringLineEditor
             }
 
             // Only set on success; otherwise it stays the default origin.
-            intersectionPt = pts_ToTest[0];
+            intersectionPt = ptsToTest[0];
             return true;
         }
 
