@@ -263,20 +263,20 @@ namespace StringLineEditor {
                 DrawStringlines(tr, endedSectionStrings, centerlineNr);
             }
             double dist = 99999;
-            int len = 0;
+            int n = 0;
             foreach (Tuple<Point3d, PointInfo> sectionPoint in sectionPoints) {
-                ++len;
+                ++n;
                 // Index keys start at 1 so they line up with n in ExtendStringLines.
-                if (!sectionStrings.ContainsKey(len)) {
+                if (!sectionStrings.ContainsKey(n)) {
                     // Only a new string can become the centre line: the road point closest to the
                     // centre.
                     if (sectionPoint.Item2.LayerId == 9 && Math.Abs(sectionPoint.Item2.Surface) < dist) {
                         dist = Math.Abs(sectionPoint.Item2.Surface);
-                        centerlineNr = len;
+                        centerlineNr = n;
                     }
-                    sectionStrings[len] = new Tuple<string, List<Point3d>>(sectionPoint.Item2.LineId, new List<Point3d>());
+                    sectionStrings[n] = new Tuple<string, List<Point3d>>(sectionPoint.Item2.LineId, new List<Point3d>());
                 }
-                sectionStrings[len].Item2.Add(sectionPoint.Item1);
+                sectionStrings[n].Item2.Add(sectionPoint.Item1);
             }
         }
 

@@ -28,19 +28,19 @@ namespace StringLineEditor
                     return acLyrTbl[layerName];
                 }
 
-                LayerTableRecord Layer = new LayerTableRecord();
+                LayerTableRecord layer = new LayerTableRecord();
 
-                Layer.Name = layerName;
+                layer.Name = layerName;
 
                 // The color must fit in a short and be a valid ACI index; an invalid value throws
                 // and ends up in the catch below.
-                Layer.Color = Color.FromColorIndex(ColorMethod.ByAci, (short)color);
+                layer.Color = Color.FromColorIndex(ColorMethod.ByAci, (short)color);
 
                 // The table is opened for read first and upgraded only when a new layer is really
                 // added.
                 acLyrTbl.UpgradeOpen();
-                layerId = acLyrTbl.Add(Layer);
-                tr.AddNewlyCreatedDBObject(Layer, true);
+                layerId = acLyrTbl.Add(layer);
+                tr.AddNewlyCreatedDBObject(layer, true);
             }
 
             catch

@@ -171,9 +171,9 @@ namespace StringLineEditor {
             }
 
             // Luetaan pinnan kolmiot.
-            var hasBadTriangles = 0;
-            var pntSearchTxt = "lx:Definition/lx:Faces/lx:F";
-            var faceNodes = surfaceNode.SelectNodes(pntSearchTxt, nsmgr);
+            var numBadTriangles = 0;
+            var searchTxt = "lx:Definition/lx:Faces/lx:F";
+            var faceNodes = surfaceNode.SelectNodes(searchTxt, nsmgr);
             foreach (XmlNode faceNode in faceNodes) {
                 var triangle = new Triangle();
                 // Faces whose text does not parse or is not a valid triangle are counted as
@@ -181,11 +181,11 @@ namespace StringLineEditor {
                 if (faceNode != null && triangle.Read(faceNode.InnerText) && triangle.IsValid) {
                     surface.Triangles.Add(triangle);
                 } else {
-                    hasBadTriangles++;
+                    numBadTriangles++;
                 }
             }
-            if (hasBadTriangles != 0) {
-                Drawing.WriteLine("Hylättiin {0} virheellistä kolmiota.", hasBadTriangles);
+            if (numBadTriangles != 0) {
+                Drawing.WriteLine("Hylättiin {0} virheellistä kolmiota.", numBadTriangles);
             }
             if (!readPoints) {
                 // The result is true only when at least one valid triangle was read, whether or
@@ -193,8 +193,8 @@ namespace StringLineEditor {
                 return surface.NumTriangles != 0;
             }
             // Luetaan pisteiden koordinaatit ja numero.
-            pntSearchTxt = "lx:Definition/lx:Pnts/lx:P";
-            var pointNodes = surfaceNode.SelectNodes(pntSearchTxt, nsmgr);
+            searchTxt = "lx:Definition/lx:Pnts/lx:P";
+            var pointNodes = surfaceNode.SelectNodes(searchTxt, nsmgr);
             foreach (XmlNode pointNode in pointNodes) {
                 // The first attribute is taken as the point id, whatever its name. Points without
                 // attributes are skipped.
@@ -246,15 +246,15 @@ namespace StringLineEditor {
             XmlNode docNode = doc.DocumentElement;
 
             // Etsitään/luodaan Surfaces-lohko.
-            XmlNode variantsNode = docNode.SelectSingleNode("lx:Surfaces", nsmgr);
-            if (variantsNode == null) {
-                variantsNode = AddNode(docNode, "Surfaces", false);
+            XmlNode surfacesNode = docNode.SelectSingleNode("lx:Surfaces", nsmgr);
+            if (surfacesNode == null) {
+                surfacesNode = AddNode(docNode, "Surfaces", false);
             }
 
             // Etsitään/luodaan surface-lohko.
             XmlNode surfaceNode = docNode.SelectSingleNode("lx:Surfaces/lx:Surface", nsmgr);
             if (surfaceNode == null) {
-                surfaceNode = AddNode(variantsNode, "Surface", false);
+                surfaceNode = AddNode(surfacesNode, "Surface", false);
                 AddAttribute(surfaceNode, "name", surface.Name);
             }
 
@@ -400,12 +400,12 @@ namespace StringLineEditor {
         internal void RemoveSurfaceSourceData() {
             // Remove source data which refers to surface
             var docNode = doc.DocumentElement;
-            var pointStringSearchTxt = "lx:Surfaces/lx:Surface/lx:SourceData";
-            var pointStringNodes = docNode.SelectNodes(pointStringSearchTxt, nsmgr);
-            foreach (XmlNode pointStringNode in pointStringNodes) {
+            var sourceDataSearchTxt = "lx:Surfaces/lx:Surface/lx:SourceData";
+            var sourceDataNodes = docNode.SelectNodes(sourceDataSearchTxt, nsmgr);
+            foreach (XmlNode sourceDataNode in sourceDataNodes) {
                 // RemoveAll empties each SourceData element but leaves it in place. WriteLines
                 // then finds and reuses it when adding Breaklines.
-                pointStringNode.RemoveAll();
+                sourceDataNode.RemoveAll();
             }
         }
 
@@ -492,14 +492,14 @@ namespace StringLineEditor {
             InfraCoding surfaceCode = new InfraCoding();
 
             // Etsitään Surfaces-lohko.
-            var variantsNode = docNode.SelectSingleNode("lx:Surfaces", nsmgr);
-            if (variantsNode != null) {
+            var surfacesNode = docNode.SelectSingleNode("lx:Surfaces", nsmgr);
+            if (surfacesNode != null) {
                 // The Surfaces element's name becomes the name of a newly created Alignments
                 // element below; "Road" is used only when there is no Surfaces element.
-                surfaceName = ReadAttribute(variantsNode, "name");
+                surfaceName = ReadAttribute(surfacesNode, "name");
                 
                 // ...ja sen surface-lohko.
-                var surfaceNode = variantsNode.SelectSingleNode("lx:Surface", nsmgr);
+                var surfaceNode = surfacesNode.SelectSingleNode("lx:Surface", nsmgr);
                 if (surfaceNode != null) {
                     surfaceCodeName = ReadAttribute(surfaceNode, "name");
                     // surfaceCodeExists records whether the file already had a coding on the
@@ -564,16 +564,16 @@ namespace StringLineEditor {
                 referenceNode = docNode.SelectSingleNode(
                         "lx:Surfaces/lx:Surface/lx:SourceData/lx:Breaklines", nsmgr);
                 if (referenceNode == null) {
-                    var variantNode = docNode.SelectSingleNode("lx:Surfaces/lx:Surface/lx:SourceData", nsmgr);
-                    if (variantNode == null) {
+                    var sourceDataNode = docNode.SelectSingleNode("lx:Surfaces/lx:Surface/lx:SourceData", nsmgr);
+                    if (sourceDataNode == null) {
                         var surfaceNode = docNode.SelectSingleNode("lx:Surfaces/lx:Surface", nsmgr)
-                            ?? AddNode(variantsNode ?? AddNode(docNode, "Surfaces", false), "Surface", false);
+                            ?? AddNode(surfacesNode ?? AddNode(docNode, "Surfaces", false), "Surface", false);
                         // SourceData is created under the first Surface when missing, and the
                         // Surface too when the file has none, so the lines land in the same place
                         // ReadSourceDataLines reads from.
-                        variantNode = AddNode(surfaceNode, "SourceData", true);
+                        sourceDataNode = AddNode(surfaceNode, "SourceData", true);
                     }
-                    referenceNode = AddNode(variantNode, "Breaklines", false);
+                    referenceNode = AddNode(sourceDataNode, "Breaklines", false);
                 }
             }
 

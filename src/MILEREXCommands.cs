@@ -157,8 +157,8 @@ namespace StringLineEditor {
       // exception part way through leaves every line unchanged.
       using (Transaction tr = doc.Database.TransactionManager.StartTransaction()) {
         //Keep track of lines extended/shortened
-        int numCut = 0;
-        int numExtended = 0;
+        int numExtendedAtStart = 0;
+        int numExtendedAtEnd = 0;
         int numCutAtStart = 0;
         int numCutAtEnd = 0;
         foreach (ObjectId id in ids) {
@@ -182,7 +182,7 @@ namespace StringLineEditor {
             }
             else if (mode == Surface.IntersectionMode.ExtendsAtStart) {
               line.StartPoint = intPt;
-              numCut++;
+              numExtendedAtStart++;
             }
             else if (mode == Surface.IntersectionMode.IntersectsAtEnd) {
               line.EndPoint = intPt;
@@ -190,7 +190,7 @@ namespace StringLineEditor {
             }
             else if (mode == Surface.IntersectionMode.ExtendsAtEnd) {
               line.EndPoint = intPt;
-              numExtended++;
+              numExtendedAtEnd++;
             }
           }
         }
@@ -198,7 +198,7 @@ namespace StringLineEditor {
         //Write statistics
         tr.Commit();
         Drawing.WriteLine("Katkaistiin alusta " + numCutAtStart + " viivaa, lopusta " + numCutAtEnd + " viivaa");
-        Drawing.WriteLine("Jatkettiin alusta " + numCut + " viivaa, lopusta " + numExtended + " viivaa");
+        Drawing.WriteLine("Jatkettiin alusta " + numExtendedAtStart + " viivaa, lopusta " + numExtendedAtEnd + " viivaa");
       }
     }
 
@@ -269,8 +269,8 @@ namespace StringLineEditor {
         foreach (ObjectId id in ids) {
           // numLines counts only the lines that lost at least one vertex. For example, lines
           // losing 2, 0 and 5 vertices give numRemoved 7 and numLines 2.
-          CrossSectionLine stringLine = new CrossSectionLine(tr,id);
-          int num = stringLine.RemoveUnnecessaryVertices(tr, tol.Value, preventEdgeCleanup);
+          CrossSectionLine crossSectionLine = new CrossSectionLine(tr,id);
+          int num = crossSectionLine.RemoveUnnecessaryVertices(tr, tol.Value, preventEdgeCleanup);
           numRemoved += num;
           if (num != 0)
             numLines++;

@@ -619,12 +619,11 @@ namespace StringLineEditor
 
             // Only the X coordinate is compared with the X range of the segment, as a cheap filter
             // before the exact segment distance test.
-            double y = pt.X;  // flipped
             foreach (Point3d p2 in line2.Points.Skip(1))
             {
                 Point3d p1 = pt0;
                 pt0 = p2;
-                if (y < Math.Min(p1.X, p2.X) - maxDistance || y > Math.Max(p1.X, p2.X) + maxDistance)
+                if (pt.X < Math.Min(p1.X, p2.X) - maxDistance || pt.X > Math.Max(p1.X, p2.X) + maxDistance)
                 {
                     continue;
                 }
@@ -709,18 +708,18 @@ namespace StringLineEditor
             bool foundIt = false;
             int enumIndex = 0;
             Point3d prevPt = Points[0];
-            Point2d prev2dPt = new Point2d(prevPt.X, prevPt.Y);  // flipped
+            Point2d prev2dPt = new Point2d(prevPt.X, prevPt.Y);
             foreach (Point3d p2 in Points.Skip(1))
             {
                 Point2d next2dPt = new Point2d(p2.X, p2.Y);
-                LineSegment2d ls = new LineSegment2d(prev2dPt, next2dPt);  // flipped
-                bool isadown = true;
-                // A hit on the up ray gives a positive offset and a hit on the down ray a negative
-                // one. The up ray is tried first on each segment.
+                LineSegment2d ls = new LineSegment2d(prev2dPt, next2dPt);
+                bool isUp = true;
+                // A hit on the up ray, left of the tangent, gives a negative offset and a hit on the
+                // down ray a positive one. The up ray is tried first on each segment.
                 Point2d[] intPts = ls.IntersectWith(tangentUp, tolerance);
                 if ((intPts == null) || (intPts.Length == 0))
                 {
-                    isadown = false;
+                    isUp = false;
                     intPts = ls.IntersectWith(tangentDown, tolerance);
                 }
                 if ((intPts != null) && (intPts.Length > 0))
@@ -735,7 +734,7 @@ namespace StringLineEditor
                         // intersection.
                         bool isEndPt = intPt.GetDistanceTo(next2dPt) < intPt.GetDistanceTo(prev2dPt);
                         intPtIndex = (isEndPt ? enumIndex+1 : enumIndex);
-                        offset = isadown ? -distance : distance;
+                        offset = isUp ? -distance : distance;
                     }
                 }
 

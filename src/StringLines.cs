@@ -503,30 +503,30 @@ namespace StringLineEditor
          int nrOfPointsRemoved = 0;
          int nrOfLinesRemoved = 0;
 
-         foreach (var line in pointsToRemove)
+         foreach (var pair in pointsToRemove)
          {
-            var ptIndices = line.Key;
+            var line = pair.Key;
 
-            if (ptIndices.IsCenterline)
+            if (line.IsCenterline)
                continue;
 
-            var pointsOnLine = line.Value;
-            int nrOfPoints = ptIndices.Points.Count;
+            var pointsOnLine = pair.Value;
+            int nrOfPoints = line.Points.Count;
             List<StringLine> l;
-            if (!ptIndices.RemoveDuplicatePoints(pointsOnLine, tol, out l))
+            if (!line.RemoveDuplicatePoints(pointsOnLine, tol, out l))
                continue;
 
             newLines.AddRange(l);
 
-            if (ptIndices.Points.Count > 1)
+            if (line.Points.Count > 1)
             {
-               ptIndices.Draw(tr);
+               line.Draw(tr);
                nrOfLinesRemoved++;
-               nrOfPointsRemoved += nrOfPoints - ptIndices.Points.Count;
+               nrOfPointsRemoved += nrOfPoints - line.Points.Count;
             }
             else
             {
-               linesToRemove.Add(ptIndices);
+               linesToRemove.Add(line);
             }
          }
 
@@ -551,31 +551,31 @@ namespace StringLineEditor
       internal void ReadInfraCodings()
       {
          const string stringLinesFile = "StringLines.txt";
-         var casingFile = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "\\" + stringLinesFile;
-         if (!File.Exists(casingFile))
-            casingFile = null;
+         var codingsFile = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "\\" + stringLinesFile;
+         if (!File.Exists(codingsFile))
+            codingsFile = null;
 
-         if (casingFile == null)
+         if (codingsFile == null)
          {
             var regKey = NpEnviro.GetRegistryKey();
-            var hkljm = Registry.LocalMachine.OpenSubKey(regKey + "\\" + "FinnishValuePack");
-            if (hkljm != null)
+            var valuePackKey = Registry.LocalMachine.OpenSubKey(regKey + "\\" + "FinnishValuePack");
+            if (valuePackKey != null)
             {
-               var rootDirectory = hkljm.GetValue("RootDirectory");
-               casingFile = rootDirectory != null ? rootDirectory.ToString() : null;
-               if (casingFile != null)
+               var rootDirectory = valuePackKey.GetValue("RootDirectory");
+               codingsFile = rootDirectory != null ? rootDirectory.ToString() : null;
+               if (codingsFile != null)
                {
                   // RootDirectory is joined without a separator, so the stored value must end in a
                   // backslash.
-                  casingFile += "schemas\\" + stringLinesFile;
-                  if (!File.Exists(casingFile))
-                     casingFile = null;
+                  codingsFile += "schemas\\" + stringLinesFile;
+                  if (!File.Exists(codingsFile))
+                     codingsFile = null;
                }
-               hkljm.Close();
+               valuePackKey.Close();
             }
          }
 
-         if (casingFile != null && ReadInfraCodingsFile(casingFile))
+         if (codingsFile != null && ReadInfraCodingsFile(codingsFile))
             return;
 
          InfraCodings = new Dictionary<string, string>

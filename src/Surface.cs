@@ -112,8 +112,8 @@ namespace StringLineEditor
          var tr = dwg.TransactionManager;
          using (var trans = tr.StartTransaction())
          {
-            var oid = CreateLayer(LayerName, trans, 253);
-            if (oid.IsNull)
+            var layerId = CreateLayer(LayerName, trans, 253);
+            if (layerId.IsNull)
                return false;
 
             foreach (var triangle in triangles)
@@ -138,7 +138,7 @@ namespace StringLineEditor
 
                var face = new Face(pts[0], pts[1], pts[2], true, true, true, true);
 
-               AddToModelSpace(trans, oid, face);
+               AddToModelSpace(trans, layerId, face);
             }
 
             trans.Commit();
