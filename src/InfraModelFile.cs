@@ -117,9 +117,7 @@ namespace StringLineEditor {
             // nothing is rewritten and the document is saved as loaded.
             if (fixDuplicateTriangles && ReadSurface(out surf, false )) {
 
-                if (fixDuplicateTriangles) {
-                    surf.FixDuplicates();
-                }
+                surf.FixDuplicates();
 
                 // Kirjoitetaan pinta takaisin xml-tiedostoon.
                 WriteSurface(surf);

@@ -61,7 +61,7 @@ namespace StringLineEditor
                 return null;
             }
 
-            return (node as XmlAttribute).Value;
+            return node.Value;
         }
 
         protected string ReadIMPropertyValue(XmlNode parentNode, string propertyName, XmlNamespaceManager nsmgr)

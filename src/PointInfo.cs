@@ -93,9 +93,8 @@ namespace StringLineEditor {
             }
 
             try {
-                var value = arr[1].Value;
                 // Any value of the wrong type throws on the cast, and the catch leaves isOk false.
-                var layerAsFloat = (double) value;
+                var layerAsFloat = (double) arr[1].Value;
                 
                 // Lisätään pyöristysvaraa liukulukumuunnosta varten.
                 layerId = (int) (layerAsFloat + 0.001);

@@ -249,8 +249,7 @@ namespace StringLineEditor
             foreach (ObjectId ptId in pLine)
             {
                 PolylineVertex3d p3d = (PolylineVertex3d)tr.GetObject(ptId, OpenMode.ForRead);
-                Point3d pt = p3d.Position;
-                Points.Add(new Point3d(pt.X, pt.Y, pt.Z));
+                Points.Add(p3d.Position);
             }
             if (Points.Count < 2)
             {

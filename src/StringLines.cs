@@ -173,9 +173,7 @@ namespace StringLineEditor
             return false;
 
          var doc = Application.DocumentManager.MdiActiveDocument;
-         var dwg = doc.Database;
-         var tr = dwg.TransactionManager;
-         using (var trans = tr.StartTransaction())
+         using (var trans = doc.Database.TransactionManager.StartTransaction())
          {
             Lines.Clear();
             foreach (ObjectId objId in objIds)
@@ -197,9 +195,7 @@ namespace StringLineEditor
          if (doc == null)
             return;
 
-         var dwg = doc.Database;
-         var tr = dwg.TransactionManager;
-         using (var trans = tr.StartTransaction())
+         using (var trans = doc.Database.TransactionManager.StartTransaction())
          {
             foreach (StringLine line in Lines)
             {
@@ -224,9 +220,7 @@ namespace StringLineEditor
          if (!Settings.EditCleanupOptions())
             return;
 
-         var dwg = doc.Database;
-         var tr = dwg.TransactionManager;
-         using (var trans = tr.StartTransaction())
+         using (var trans = doc.Database.TransactionManager.StartTransaction())
          {
             RemoveDuplicateLines(trans);
             RemoveCoPlanarLines(trans);

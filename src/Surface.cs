@@ -70,9 +70,7 @@ namespace StringLineEditor
             return false;
 
          var doc = Application.DocumentManager.MdiActiveDocument;
-         var dwg = doc.Database;
-         var tr = dwg.TransactionManager;
-         using (var trans = tr.StartTransaction())
+         using (var trans = doc.Database.TransactionManager.StartTransaction())
          {
             triangles.Clear();
             points.Clear();
@@ -107,10 +105,7 @@ namespace StringLineEditor
          if (doc == null)
             return false;
 
-         var ed = doc.Editor;
-         var dwg = doc.Database;
-         var tr = dwg.TransactionManager;
-         using (var trans = tr.StartTransaction())
+         using (var trans = doc.Database.TransactionManager.StartTransaction())
          {
             var layerId = CreateLayer(LayerName, trans, 253);
             if (layerId.IsNull)
@@ -178,7 +173,7 @@ namespace StringLineEditor
                   properIndexes = false;
                   break;
                }
-               pts.Add(new Point3d(pt.X, pt.Y, pt.Z));
+               pts.Add(pt);
             }
 
             if (!properIndexes)
@@ -307,9 +302,7 @@ namespace StringLineEditor
          int[] idx = new int[3];
          for (short i = 0; i < 3; i++)
          {
-            var loc = face.GetVertexAt(i);
-            var pt = new Point3d(loc.X, loc.Y, loc.Z);
-            idx[i] = AddPoint(pt);
+            idx[i] = AddPoint(face.GetVertexAt(i));
          }
 
          var tri = new Triangle(idx);
