@@ -342,7 +342,7 @@ namespace StringLineEditor {
                                             int centerlineNr) {
             foreach (KeyValuePair<int, Tuple<string, List<Point3d>>> sectionString in sectionStrings) {
                 // The string at centerlineNr is flagged as the centre line.
-                StringLine stringLine = new StringLine("127",
+                StringLine stringLine = new StringLine(StringLine.infraCodeDefault,
                                                        sectionString.Value.Item1,
                                                        sectionString.Key == centerlineNr);
                 stringLine.Points = sectionString.Value.Item2;

@@ -15,8 +15,8 @@ namespace StringLineEditor
 {
     internal class StringLine : InfraModelXml
     {
-        static string infraCodeDefault = "127";
-        static string alignmentNameDefault = "line";
+        internal static string infraCodeDefault = "127";
+        internal static string alignmentNameDefault = "line";
 
         internal string InfraCode { get; set; }
         internal List<Point3d> Points { get; set; }

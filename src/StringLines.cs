@@ -120,7 +120,7 @@ namespace StringLineEditor
       private string GetNewAlignmentName(string name)
       {
          if (name == null)
-            name = "line";
+            name = StringLine.alignmentNameDefault;
          if (!name.Contains('_'))
             return name + "_1";
 
